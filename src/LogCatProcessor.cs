@@ -7,25 +7,35 @@ using Xamarin.InsightsCore.Json;
 namespace Xamarin.InsightsCore
 {
 	/// <summary>
-	/// Shell for a logcat reader; GetRepresentation always returns an empty string.
+	/// Streams the device's logcat output into a RotatingBuffer; GetRepresentation returns the
+	/// tail of it kept there.
 	/// </summary>
 	class LogCatProcessor
 	{		
 		Java.Lang.Process logcatProcess;
 		System.IO.Stream output;
 		Task readTask;
+		readonly RotatingBuffer buffer = new RotatingBuffer();
 
 		public LogCatProcessor()
 		{
+			logcatProcess = Java.Lang.Runtime.GetRuntime().Exec("logcat");
+			output = logcatProcess.InputStream;
+			StartReadLoop();
 		}
 
 		public string GetRepresentation()
 		{
-			return "";
+			return buffer.GetRepresentation();
 		}
 
 		async void ReadLoop()
 		{
+			var bytes = new byte[4096];
+			int count;
+			while ((count = await output.ReadAsync(bytes, 0, bytes.Length)) > 0) {
+				buffer.AddToBuffer(bytes, count);
+			}
 		}
 
 		void StartReadLoop()

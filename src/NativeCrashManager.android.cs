@@ -47,8 +47,7 @@ namespace Xamarin.InsightsCore
 				if (io != null) {
 					var lines = new List<byte[]>();
 					int size = 0;
-					// Reads in 10024-byte chunks until about 512 KB; each chunk is kept whole, so
-					// short reads leave trailing zero bytes.
+					// Reads in 10024-byte chunks until about 512 KB, keeping only the bytes each read returned.
 					while (size < 512 * 1024) {
 						var lineBytes = new byte[10024];
 						var count = io.Read(lineBytes, 0, lineBytes.Length);
@@ -56,11 +55,12 @@ namespace Xamarin.InsightsCore
 						if (count < 1) {
 							break;
 						}
+						Array.Resize(ref lineBytes, count);
 						lines.Add(lineBytes);
 					}
 
 					if (lines.Count > 0) {
-						bytes = new byte[lines.Count * 10024];
+						bytes = new byte[size];
 						using (var ms = new MemoryStream(bytes)) {
 							foreach (var lineBytes in lines) {
 								ms.Write(lineBytes, 0, lineBytes.Length);

@@ -40,20 +40,20 @@ namespace Xamarin.InsightsCore
 
 		void TrimBuffer()
 		{
-			// The copy starts after the first newline past bufferSeekPos - 48 KB, so the kept text
-			// starts on a whole line.
+			// Keeps the filled bytes after the first newline from bufferSeekPos - 48 KB on, so the
+			// kept text starts on a whole line.
 			var bufferStep = bufferSeekPos - minBufferSize;
 			if (bufferStep < 0) {
 				return;
 			}
 
 			var newLineDelimiter = Convert.ToByte('\n');
-			while (buffer[++bufferStep] != newLineDelimiter) {
+			while (bufferStep < bufferSeekPos && buffer[bufferStep++] != newLineDelimiter) {
 			}
 
-			Buffer.BlockCopy(buffer, bufferStep, buffer, 0, minBufferSize);
+			Buffer.BlockCopy(buffer, bufferStep, buffer, 0, bufferSeekPos - bufferStep);
 			// set the seek pos
-			bufferSeekPos = minBufferSize;
+			bufferSeekPos -= bufferStep;
 		}
 	}
 }

@@ -17,18 +17,18 @@ namespace Xamarin.InsightsCore
 		}
 
 		/// <summary>
-		/// Writes the body from the request-stream callback on another thread, then blocks on the
-		/// response; both run inside one task.
+		/// Writes the body, when the method carries one, before it blocks on the response; both
+		/// run inside one task.
 		/// </summary>
 		static Task<WebResponse> Submit(WebRequest request, string json, WebPosterCompression compressionType = WebPosterCompression.None)
 		{
 			return Task.Factory.StartNew(
 				() => {
-					request.BeginGetRequestStream(result => {
-						using (Stream writeStream = request.EndGetRequestStream(result)) {
+					if (request.Method != "GET") {
+						using (Stream writeStream = request.EndGetRequestStream(request.BeginGetRequestStream(null, null))) {
 							WriteStringToStream(writeStream, json, compressionType);
 						}
-					}, null);
+					}
 
 					var response = request.EndGetResponse(request.BeginGetResponse(null, null));
 					return response;
@@ -77,9 +77,8 @@ namespace Xamarin.InsightsCore
 
 				var responseFuture = Submit(request, "");
 
-				responseFuture.Wait();
-
-				var response = responseFuture.Result;
+				// GetResult throws the WebException itself, not wrapped in an AggregateException.
+				var response = responseFuture.GetAwaiter().GetResult();
 
 				var dict = new Dictionary<string, string>();
 				var headers = response.Headers;
@@ -107,12 +106,11 @@ namespace Xamarin.InsightsCore
 
 					Stream compressedStream = Device.PlatformServices.GetCompressedStream(stream, InsightsCore.States.CompressionMode.Compress);
 
-					// Disposing the gzip stream writes the gzip trailer before the underlying
-					// request stream is flushed.
+					// Disposing the gzip stream writes the gzip trailer and closes the request
+					// stream under it.
 					using (compressedStream) {
 						compressedStream.Write(buffer, 0, buffer.Length);
 					}
-					stream.Flush();
 					return;
 				default:
 					throw new Exception("Unknown compressionType: " + compressionType);
