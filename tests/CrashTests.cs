@@ -52,7 +52,7 @@ namespace Xamarin.InsightsCore.Tests
 
 			var logs = NativeCrashManager.BuildCrashInfo(context).ToList();
 
-			Assert.Equal(new[] { "second crash", "first crash", "tombstone" }.OrderBy(s => s), logs.Select(l => l.Contents).OrderBy(s => s));
+			Assert.Equal(new[] { "first crash", "second crash", "tombstone" }, logs.Select(l => l.Contents));
 			Assert.Null(NativeCrashManager.BuildCrashInfo(new Context()));
 		}
 

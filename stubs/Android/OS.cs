@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace Android.OS
@@ -49,25 +50,31 @@ namespace Android.OS
 	}
 
 	/// <summary>
-	/// Reads the real file system; its free space is counted in blocks of 4 KiB.
+	/// Reads the real file system through statvfs, in its layout on 64-bit Linux.
 	/// </summary>
 	public class StatFs : Java.Lang.Object
 	{
-		readonly DriveInfo drive;
+		// f_bsize is the first field of struct statvfs, f_bavail the fifth.
+		readonly ulong[] stat = new ulong[14];
+
+		[DllImport("libc")]
+		static extern int statvfs(string path, ulong[] buf);
 
 		public StatFs(string path)
 		{
-			drive = new DriveInfo(path);
+			if (statvfs(path, stat) != 0) {
+				throw new Java.Lang.Exception("Invalid path: " + path);
+			}
 		}
 
 		public int BlockSize
 		{
-			get { return 4096; }
+			get { return (int)stat[0]; }
 		}
 
 		public int AvailableBlocks
 		{
-			get { return (int)(drive.AvailableFreeSpace / BlockSize); }
+			get { return (int)stat[4]; }
 		}
 	}
 
