@@ -161,9 +161,9 @@ namespace Android.Text.Format
 
 		public void SetToNow()
 		{
-			var now = DateTimeOffset.UtcNow;
-			Minute = now.Minute;
-			millisBesideMinute = now.ToUnixTimeMilliseconds() - Minute * 60000L;
+			millisBesideMinute = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			Minute = 0;
+			Normalize(false);
 		}
 
 		public long Normalize(bool ignoreDst)
