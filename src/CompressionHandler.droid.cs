@@ -49,9 +49,8 @@ namespace Xamarin.InsightsCore
 
 				Stream compressStream = Device.PlatformServices.GetCompressedStream(testMemoryStream, InsightsCore.States.CompressionMode.Compress);
 				compressStream.Write(bytes, 0, bytes.Length);
-				// Only flushed, not closed, so the decompression step must cope with a gzip stream
-				// that has no trailer.
-				compressStream.Flush();
+				// Closing writes the gzip trailer, so a whole gzip stream is decompressed below.
+				compressStream.Close();
 
 				var compressResult = testMemoryStream.ToArray();
 
@@ -61,7 +60,7 @@ namespace Xamarin.InsightsCore
 					return cachedCheckResult;
 				}
 
-				testMemoryStream.Seek(0, SeekOrigin.Begin);
+				testMemoryStream = new MemoryStream(compressResult);
 				Stream decompressStream = Device.PlatformServices.GetCompressedStream(testMemoryStream, InsightsCore.States.CompressionMode.Decompress);
 				decompressStream.CopyTo(testDecompressStream);
 				var decompressResult = testDecompressStream.ToArray();

@@ -103,6 +103,7 @@ namespace Xamarin.InsightsCore
 					DropBoxManager.Entry dbe;
 					while ((dbe = dropbox.GetNextEntry(tag, startTime)) != null) {
 						var log = GetLogFromDropBoxEntry(dbe);
+						dbe.Close();
 						if (log == null) {
 							startTime = dbe.TimeMillis;
 							continue;

@@ -61,7 +61,7 @@ namespace Xamarin.InsightsCore
 			// AggregateException.
 			responseFuture.Wait();
 
-			WebResponse response = responseFuture.Result;
+			using WebResponse response = responseFuture.Result;
 			Device.PlatformServices.LogDebug("response headers: " + response.Headers);
 		}
 
@@ -78,7 +78,7 @@ namespace Xamarin.InsightsCore
 				var responseFuture = Submit(request, "");
 
 				// GetResult throws the WebException itself, not wrapped in an AggregateException.
-				var response = responseFuture.GetAwaiter().GetResult();
+				using var response = responseFuture.GetAwaiter().GetResult();
 
 				var dict = new Dictionary<string, string>();
 				var headers = response.Headers;

@@ -143,6 +143,13 @@ namespace Android.OS
 			{
 				return isText ? Encoding.UTF8.GetString(data, 0, Math.Min(maxBytes, data.Length)) : null;
 			}
+
+			/// <summary>
+			/// The stand-in's entries hold their data in memory, so there is no descriptor to release.
+			/// </summary>
+			public void Close()
+			{
+			}
 		}
 	}
 }
