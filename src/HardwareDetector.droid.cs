@@ -162,7 +162,7 @@ namespace Xamarin.InsightsCore
 				windowManager.DefaultDisplay.GetMetrics (metrics);
 
 				// From API 14 the display rectangle is used instead of the metrics size.
-				if ((int) Build.VERSION.SdkInt >= 14) {
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.IceCreamSandwich) {
 					var size = new Rect();
 					windowManager.DefaultDisplay.GetRectSize (size);
 					return new DeviceResolution { Width = size.Width (), Height = size.Height () };
@@ -188,7 +188,7 @@ namespace Xamarin.InsightsCore
 				}				
 				windowManager.DefaultDisplay.GetMetrics (metrics);
 
-				if ((int) Build.VERSION.SdkInt >= 14) {
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.IceCreamSandwich) {
 					var size = new Rect();
 					windowManager.DefaultDisplay.GetRectSize (size);
 					return new DeviceResolution {
@@ -243,8 +243,7 @@ namespace Xamarin.InsightsCore
 
 						// Get the Number value from the string
 						Match m = new Regex(@"MemTotal:\s+(\d+)").Match(line);
-						var mata = m.Groups[1];
-						return Convert.ToInt64(mata.Value) * 1024;
+						return Convert.ToInt64(m.Groups[1].Value) * 1024;
 					}
 				}
 			} catch (Exception) {
@@ -299,7 +298,7 @@ namespace Xamarin.InsightsCore
 
 			// Before Ice Cream Sandwich orientation is inferred from width and height; a square
 			// display gives "unknown".
-			if ((int)Build.VERSION.SdkInt >= (int) BuildVersionCodes.IceCreamSandwich) {
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.IceCreamSandwich) {
 				switch (windowManager.DefaultDisplay.Rotation) {
 				case SurfaceOrientation.Rotation0:
 					return "portrait";
