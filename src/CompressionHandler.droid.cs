@@ -13,9 +13,7 @@ namespace Xamarin.InsightsCore
 
 		public static Stream GetCompressedStream(Stream stream, States.CompressionMode mode)
 		{
-			Stream baseStream = new GZipStream(stream, mode == States.CompressionMode.Compress ? System.IO.Compression.CompressionMode.Compress : System.IO.Compression.CompressionMode.Decompress);
-
-			return baseStream;
+			return new GZipStream(stream, mode == States.CompressionMode.Compress ? System.IO.Compression.CompressionMode.Compress : System.IO.Compression.CompressionMode.Decompress);
 		}
 
 		static bool ByteArrayEquals(byte[] arr1, byte[] arr2)

@@ -30,8 +30,7 @@ namespace Xamarin.InsightsCore
 						}
 					}
 
-					var response = request.EndGetResponse(request.BeginGetResponse(null, null));
-					return response;
+					return request.EndGetResponse(request.BeginGetResponse(null, null));
 				});
 		}
 
