@@ -45,25 +45,25 @@ namespace Xamarin.InsightsCore
 			byte[] bytes = new byte[0];
 			try {
 				if (io != null) {
-					var lines = new List<byte[]>();
+					var chunks = new List<byte[]>();
 					int size = 0;
 					// Reads in 10024-byte chunks until about 512 KB, keeping only the bytes each read returned.
 					while (size < 512 * 1024) {
-						var lineBytes = new byte[10024];
-						var count = io.Read(lineBytes, 0, lineBytes.Length);
+						var chunk = new byte[10024];
+						var count = io.Read(chunk, 0, chunk.Length);
 						size += count;
 						if (count < 1) {
 							break;
 						}
-						Array.Resize(ref lineBytes, count);
-						lines.Add(lineBytes);
+						Array.Resize(ref chunk, count);
+						chunks.Add(chunk);
 					}
 
-					if (lines.Count > 0) {
+					if (chunks.Count > 0) {
 						bytes = new byte[size];
 						using (var ms = new MemoryStream(bytes)) {
-							foreach (var lineBytes in lines) {
-								ms.Write(lineBytes, 0, lineBytes.Length);
+							foreach (var chunk in chunks) {
+								ms.Write(chunk, 0, chunk.Length);
 							}
 						}
 					}
